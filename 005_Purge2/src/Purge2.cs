@@ -1020,7 +1020,7 @@ namespace Purge2
         {
             [HarmonyPatch(typeof(Fish), "Pickup")]
             [HarmonyPostfix]
-            static void DidFishing(ref Humanoid __instance)
+            static void DidFishing([HarmonyArgument("character")] ref Humanoid __instance)
             {
                 try
                 {
