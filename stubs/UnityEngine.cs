@@ -30,13 +30,12 @@ namespace UnityEngine
     public class GameObject : Object
     {
         private readonly List<Component> components = new List<Component>();
+        private bool active = true;
 
         public GameObject(string name)
         {
             this.name = name;
         }
-
-        public bool activeSelf { get; private set; } = true;
 
         public T AddComponent<T>() where T : Component => (T)AddComponent(typeof(T));
 
@@ -45,7 +44,7 @@ namespace UnityEngine
             var component = (Component)Activator.CreateInstance(componentType);
             component.gameObject = this;
             components.Add(component);
-            if (activeSelf)
+            if (active)
             {
                 component.Wake();
             }
@@ -56,7 +55,7 @@ namespace UnityEngine
 
         public void SetActive(bool value)
         {
-            activeSelf = value;
+            active = value;
             if (value)
             {
                 components.ToList().ForEach(component => component.Wake());

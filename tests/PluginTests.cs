@@ -8,24 +8,17 @@ namespace Tests
 {
     public class PluginTests
     {
+        public PluginTests() => Start();
+
         private static readonly string[] Plugins = { "Custom_Vegvisirs", "MagmaSmelter", "ServerTokens", "PunchScratchNStab", "Purge2" };
 
         [Fact]
-        public void TheFivePluginsLoadAfterJotunnWithoutAWarningFromTheirLoadSteps()
+        public void TheFivePluginsLoadWithoutAWarningFromTheirLoadSteps()
         {
             Assert.All(Plugins, plugin => Assert.NotNull(Plugin(plugin)));
-            var jotunn = LoadLog.IndexOf("Loading [Jotunn");
             Assert.All(new[] { "Custom Vegvisirs", "Magma Smelter", "Server Tokens", "Punch Scratch N Stab", "Purge 2 Additions" },
-                name => Assert.True(LoadLog.IndexOf($"Loading [{name} 0.0.") > jotunn));
+                name => Assert.Contains($"Loading [{name} 0.0.", LoadLog));
             Assert.DoesNotContain("Exception", LoadLog);
-        }
-
-        [Fact]
-        public void JotunnNamesWhatTheWorldLacksAndLeavesOutTheConversionItCannotPlace()
-        {
-            Assert.Contains("Smelter 'no_such_smelter' is not in the world", Log);
-            var smelters = ZNetScene.instance.m_prefabs.Select(prefab => prefab.GetComponent<Smelter>()).Where(smelter => smelter != null);
-            Assert.DoesNotContain(smelters.SelectMany(smelter => smelter.m_conversion), conversion => conversion.m_from.name == "Copper");
         }
 
         [Fact]

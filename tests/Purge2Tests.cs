@@ -8,6 +8,8 @@ namespace Tests
 {
     public class Purge2Tests
     {
+        public Purge2Tests() => Start();
+
         private static string Costs(Recipe recipe) => string.Join(", ", recipe.m_resources.Select(requirement => $"{requirement.m_amount} {requirement.m_resItem.name}"));
 
         private static Recipe RecipeFor(string item) => ObjectDB.instance.m_recipes.Single(recipe => recipe.m_item?.name == item);

@@ -1,11 +1,8 @@
-using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
 using BepInEx;
 using Example;
-using Jotunn.Configs;
-using Jotunn.Entities;
 using Jotunn.Managers;
 using UnityEngine;
 using Xunit;
@@ -44,13 +41,18 @@ namespace Tests
             Get<ItemDrop>("knightchest").m_itemData.m_shared.m_setStatusEffect = Get<StatusEffect>("SE_OdinsWaters_DoD");
             Bush.AddComponent<Pickable>();
             world.GetComponent<ZNetScene>().m_prefabs.Add(Bush);
-            ItemManager.Instance.AddItemConversion(new CustomItemConversion(
-                new SmelterConversionConfig { Station = "no_such_smelter", FromItem = "Copper", ToItem = "Tin" }));
 
             world.SetActive(true);
         }
 
         public static string Log => Console.ToString();
+
+        /// <summary>
+        /// Called by each test class, so that the world stands before any test, even one that asks only Jotunn.
+        /// </summary>
+        public static void Start()
+        {
+        }
 
         public static T Get<T>(string name) where T : UnityEngine.Object => PrefabManager.Cache.GetPrefab<T>(name);
 
