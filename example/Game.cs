@@ -21,6 +21,7 @@ namespace Example
             var vanilla = AssetBundle.LoadFromStream(File.OpenRead(Path.Combine(AppContext.BaseDirectory, "world.txt"))).LoadAllAssets();
             var prefabs = vanilla.OfType<GameObject>().ToList();
             var items = prefabs.Where(prefab => prefab.GetComponent<ItemDrop>() != null).ToList();
+            var recipes = vanilla.OfType<Recipe>().ToList();
             Piece.Requirement Requirement(string item, int amount) =>
                 new Piece.Requirement { m_resItem = items.First(prefab => prefab.name == item).GetComponent<ItemDrop>(), m_amount = amount };
             // Each item of the game has an icon, each item stand one requirement, each bronze recipe two.
@@ -29,7 +30,7 @@ namespace Example
             {
                 piece.m_resources = new[] { Requirement("FineWood", 10) };
             }
-            foreach (var recipe in vanilla.OfType<Recipe>())
+            foreach (var recipe in recipes)
             {
                 recipe.m_resources = new[] { Requirement("Copper", 2), Requirement("Tin", 1) };
             }
@@ -39,7 +40,7 @@ namespace Example
             world.AddComponent<ZNetScene>().m_prefabs.AddRange(prefabs);
             var objectDB = world.AddComponent<ObjectDB>();
             objectDB.m_items.AddRange(items);
-            objectDB.m_recipes.AddRange(vanilla.OfType<Recipe>());
+            objectDB.m_recipes.AddRange(recipes);
             objectDB.m_StatusEffects.AddRange(vanilla.OfType<StatusEffect>());
             world.AddComponent<ZoneSystem>().m_locations.Add(new ZoneSystem.ZoneLocation { m_prefabName = "SpiderCave01" });
             return world;
