@@ -39,6 +39,10 @@ public class ZoneSystem : MonoBehaviour
         public Heightmap.Biome m_biome;
         public Heightmap.BiomeArea m_biomeArea;
         public int m_quantity;
+        /// <summary>
+        /// The band of distances from the world's centre, in world units (metres, the world's radius being
+        /// 10000), in which a zone may take this location; 0 leaves that side open.
+        /// </summary>
         public float m_minDistance;
         public float m_maxDistance;
         public float m_minAltitude;
@@ -172,7 +176,7 @@ public class StationExtension : MonoBehaviour
 
 public class Piece : MonoBehaviour
 {
-    public struct Requirement
+    public class Requirement
     {
         public ItemDrop m_resItem;
         public int m_amount;

@@ -29,7 +29,7 @@ namespace Tests
             var locations = colours.Select(colour => ZoneManager.Instance.GetZoneLocation($"cv_{colour}_vegvisir")).ToList();
             Assert.Equal(biomes, locations.Select(location => location.m_biome));
             Assert.All(locations, location => Assert.Equal((50, Heightmap.BiomeArea.Median, 200f), (location.m_quantity, location.m_biomeArea, location.m_minDistanceFromSimilar)));
-            Assert.Equal((0.1f, 0.7f), (locations[0].m_minDistance, locations[0].m_maxDistance));
+            Assert.Equal((1000f, 7000f), (locations[0].m_minDistance, locations[0].m_maxDistance));
             Assert.All(locations.Skip(1), location => Assert.Equal((0f, 0f), (location.m_minDistance, location.m_maxDistance)));
             Assert.Equal(100f, locations[2].m_minAltitude);
         }

@@ -199,7 +199,7 @@ namespace Purge2
             {
                 //Items
                 {"item_ice_stone", "Ice Stone"},
-                {"item_lave_stone", "Lava Stone"},
+                {"item_lava_stone", "Lava Stone"},
                 {"item_ice_stone_description", "It's stone, but colder."},
                 {"item_lava_stone_description", "It's stone, but hotter."},
 
@@ -457,7 +457,7 @@ namespace Purge2
                 requirement.m_amount = 4;
                 requirement.m_recover = true;
                 _itemstandH.m_resources[0] = requirement;
-                Piece.Requirement requirement2 = _itemstandH.m_resources[0];
+                Piece.Requirement requirement2 = new Piece.Requirement();
                 requirement2.m_resItem = PrefabManager.Cache.GetPrefab<ItemDrop>("BronzeNails");
                 requirement2.m_amount = 1;
                 requirement2.m_recover = true;
@@ -472,7 +472,7 @@ namespace Purge2
                 requirement3.m_amount = 4;
                 requirement3.m_recover = true;
                 _itemstandV.m_resources[0] = requirement3;
-                Piece.Requirement requirement4 = _itemstandV.m_resources[0];
+                Piece.Requirement requirement4 = new Piece.Requirement();
                 requirement4.m_resItem = PrefabManager.Cache.GetPrefab<ItemDrop>("BronzeNails");
                 requirement4.m_amount = 1;
                 requirement4.m_recover = true;
