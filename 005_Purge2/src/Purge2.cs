@@ -47,8 +47,7 @@ namespace Purge2
         {
             // Patching happens first, so the postfix and prefix classes below are active before
             // any player or GUI code runs.
-            var harmony = new Harmony(PluginGUID);
-            harmony.PatchAll();
+            new Harmony(PluginGUID).PatchAll();
             // The handlers are only subscribed here. They run later, when their managers raise the
             // events. Each handler that unsubscribes itself in its finally block runs once per
             // session.
@@ -195,7 +194,7 @@ namespace Purge2
             LocalizationManager.Instance.AddLocalization(Localization);
 
             // English translations
-            Localization.AddTranslation("English", new System.Collections.Generic.Dictionary<string, string>
+            Localization.AddTranslation("English", new Dictionary<string, string>
             {
                 //Items
                 {"item_ice_stone", "Ice Stone"},
@@ -408,12 +407,12 @@ namespace Purge2
         {
             try
             {
-                var _cliff5 = PrefabManager.Cache.GetPrefab<MineRock5>("FrometalVein_frac");
+                var _frometalVein = PrefabManager.Cache.GetPrefab<MineRock5>("FrometalVein_frac");
                 // Tool tiers are raised, so weaker pickaxes can no longer mine this vein (tier 6)
                 // or the meteorite (tier 7).
-                _cliff5.m_minToolTier = 6;
-                var _cliff = PrefabManager.Cache.GetPrefab<MineRock>("MineRock_Meteorite");
-                _cliff.m_minToolTier = 7;
+                _frometalVein.m_minToolTier = 6;
+                var _meteorite = PrefabManager.Cache.GetPrefab<MineRock>("MineRock_Meteorite");
+                _meteorite.m_minToolTier = 7;
             }
             catch (Exception ex)
             {
@@ -484,9 +483,9 @@ namespace Purge2
                 waterSE.m_ttl = 90;
 
                 // Remove eggs from bird drops
-                var fuling = PrefabManager.Cache.GetPrefab<DropOnDestroyed>("Seagal");
+                var seagal = PrefabManager.Cache.GetPrefab<DropOnDestroyed>("Seagal");
                 // Both bird drop tables lose every entry for "rk_egg".
-                fuling.m_dropWhenDestroyed.m_drops.RemoveAll(item => item.m_item == PrefabManager.Cache.GetPrefab<GameObject>("rk_egg"));
+                seagal.m_dropWhenDestroyed.m_drops.RemoveAll(item => item.m_item == PrefabManager.Cache.GetPrefab<GameObject>("rk_egg"));
                 var crow = PrefabManager.Cache.GetPrefab<DropOnDestroyed>("Crow");
                 crow.m_dropWhenDestroyed.m_drops.RemoveAll(item => item.m_item == PrefabManager.Cache.GetPrefab<GameObject>("rk_egg"));
 
@@ -517,7 +516,6 @@ namespace Purge2
                 recipe.m_resources[1].m_amount = 1;
 
                 var config = new RecipeConfig();
-                config = new RecipeConfig();
                 config.CraftingStation = "forge";
                 config.Item = "HelmetDragonBrown_HV";
                 // A forge of level 3 is needed. The helmet is made from one stamina upgrade item.
@@ -580,62 +578,62 @@ namespace Purge2
         {
             try
             {
-                var helmDrake = PrefabManager.Cache.GetPrefab<ItemDrop>("lagihelmalt");
-                helmDrake.m_itemData.m_shared.m_setName = "Dragon Blood";
-                helmDrake.m_itemData.m_shared.m_setSize = 3;
-                helmDrake.m_itemData.m_shared.m_setStatusEffect = DragonBlood.StatusEffect;
+                var setPiece = PrefabManager.Cache.GetPrefab<ItemDrop>("lagihelmalt");
+                setPiece.m_itemData.m_shared.m_setName = "Dragon Blood";
+                setPiece.m_itemData.m_shared.m_setSize = 3;
+                setPiece.m_itemData.m_shared.m_setStatusEffect = DragonBlood.StatusEffect;
                 // This requires the helm to have at least one icon, or the index throws and the
                 // rest of the sets are skipped.
-                DragonBlood.StatusEffect.m_icon = helmDrake.m_itemData.m_shared.m_icons[0];
+                DragonBlood.StatusEffect.m_icon = setPiece.m_itemData.m_shared.m_icons[0];
 
-                helmDrake = PrefabManager.Cache.GetPrefab<ItemDrop>("lagichest");
-                helmDrake.m_itemData.m_shared.m_setName = "Dragon Blood";
-                helmDrake.m_itemData.m_shared.m_setSize = 3;
-                helmDrake.m_itemData.m_shared.m_setStatusEffect = DragonBlood.StatusEffect;
+                setPiece = PrefabManager.Cache.GetPrefab<ItemDrop>("lagichest");
+                setPiece.m_itemData.m_shared.m_setName = "Dragon Blood";
+                setPiece.m_itemData.m_shared.m_setSize = 3;
+                setPiece.m_itemData.m_shared.m_setStatusEffect = DragonBlood.StatusEffect;
 
-                helmDrake = PrefabManager.Cache.GetPrefab<ItemDrop>("lagipants");
-                helmDrake.m_itemData.m_shared.m_setName = "Dragon Blood";
-                helmDrake.m_itemData.m_shared.m_setSize = 3;
-                helmDrake.m_itemData.m_shared.m_setStatusEffect = DragonBlood.StatusEffect;
+                setPiece = PrefabManager.Cache.GetPrefab<ItemDrop>("lagipants");
+                setPiece.m_itemData.m_shared.m_setName = "Dragon Blood";
+                setPiece.m_itemData.m_shared.m_setSize = 3;
+                setPiece.m_itemData.m_shared.m_setStatusEffect = DragonBlood.StatusEffect;
 
-                helmDrake = PrefabManager.Cache.GetPrefab<ItemDrop>("CowlRouge_HV");
-                helmDrake.m_itemData.m_shared.m_setName = "Blood of Yggdrasil";
-                helmDrake.m_itemData.m_shared.m_setSize = 3;
-                helmDrake.m_itemData.m_shared.m_setStatusEffect = InfusedElemental.StatusEffect;
-                InfusedElemental.StatusEffect.m_icon = helmDrake.m_itemData.m_shared.m_icons[0];
+                setPiece = PrefabManager.Cache.GetPrefab<ItemDrop>("CowlRouge_HV");
+                setPiece.m_itemData.m_shared.m_setName = "Blood of Yggdrasil";
+                setPiece.m_itemData.m_shared.m_setSize = 3;
+                setPiece.m_itemData.m_shared.m_setStatusEffect = InfusedElemental.StatusEffect;
+                InfusedElemental.StatusEffect.m_icon = setPiece.m_itemData.m_shared.m_icons[0];
 
-                helmDrake = PrefabManager.Cache.GetPrefab<ItemDrop>("norahchest");
-                helmDrake.m_itemData.m_shared.m_setName = "Blood of Yggdrasil";
-                helmDrake.m_itemData.m_shared.m_setSize = 3;
-                helmDrake.m_itemData.m_shared.m_setStatusEffect = InfusedElemental.StatusEffect;
+                setPiece = PrefabManager.Cache.GetPrefab<ItemDrop>("norahchest");
+                setPiece.m_itemData.m_shared.m_setName = "Blood of Yggdrasil";
+                setPiece.m_itemData.m_shared.m_setSize = 3;
+                setPiece.m_itemData.m_shared.m_setStatusEffect = InfusedElemental.StatusEffect;
 
-                helmDrake = PrefabManager.Cache.GetPrefab<ItemDrop>("norahlegs");
-                helmDrake.m_itemData.m_shared.m_setName = "Blood of Yggdrasil";
-                helmDrake.m_itemData.m_shared.m_setSize = 3;
-                helmDrake.m_itemData.m_shared.m_setStatusEffect = InfusedElemental.StatusEffect;
+                setPiece = PrefabManager.Cache.GetPrefab<ItemDrop>("norahlegs");
+                setPiece.m_itemData.m_shared.m_setName = "Blood of Yggdrasil";
+                setPiece.m_itemData.m_shared.m_setSize = 3;
+                setPiece.m_itemData.m_shared.m_setStatusEffect = InfusedElemental.StatusEffect;
 
-                helmDrake = PrefabManager.Cache.GetPrefab<ItemDrop>("norahhelmalt");
-                helmDrake.m_itemData.m_shared.m_setName = "Blood of Yggdrasil";
-                helmDrake.m_itemData.m_shared.m_setSize = 3;
-                helmDrake.m_itemData.m_shared.m_setStatusEffect = InfusedElemental.StatusEffect;
+                setPiece = PrefabManager.Cache.GetPrefab<ItemDrop>("norahhelmalt");
+                setPiece.m_itemData.m_shared.m_setName = "Blood of Yggdrasil";
+                setPiece.m_itemData.m_shared.m_setSize = 3;
+                setPiece.m_itemData.m_shared.m_setStatusEffect = InfusedElemental.StatusEffect;
 
-                helmDrake = PrefabManager.Cache.GetPrefab<ItemDrop>("CowlGreen_HV");
+                setPiece = PrefabManager.Cache.GetPrefab<ItemDrop>("CowlGreen_HV");
                 // The cowl's own equip effect is cleared, so only the set bonus applies to it.
-                helmDrake.m_itemData.m_shared.m_equipStatusEffect = null;
-                helmDrake.m_itemData.m_shared.m_setName = "One With Yggdrasil";
-                helmDrake.m_itemData.m_shared.m_setSize = 3;
-                helmDrake.m_itemData.m_shared.m_setStatusEffect = ForgedElemental.StatusEffect;
-                ForgedElemental.StatusEffect.m_icon = helmDrake.m_itemData.m_shared.m_icons[0];
+                setPiece.m_itemData.m_shared.m_equipStatusEffect = null;
+                setPiece.m_itemData.m_shared.m_setName = "One With Yggdrasil";
+                setPiece.m_itemData.m_shared.m_setSize = 3;
+                setPiece.m_itemData.m_shared.m_setStatusEffect = ForgedElemental.StatusEffect;
+                ForgedElemental.StatusEffect.m_icon = setPiece.m_itemData.m_shared.m_icons[0];
 
-                helmDrake = PrefabManager.Cache.GetPrefab<ItemDrop>("svenchest");
-                helmDrake.m_itemData.m_shared.m_setName = "One With Yggdrasil";
-                helmDrake.m_itemData.m_shared.m_setSize = 3;
-                helmDrake.m_itemData.m_shared.m_setStatusEffect = ForgedElemental.StatusEffect;
+                setPiece = PrefabManager.Cache.GetPrefab<ItemDrop>("svenchest");
+                setPiece.m_itemData.m_shared.m_setName = "One With Yggdrasil";
+                setPiece.m_itemData.m_shared.m_setSize = 3;
+                setPiece.m_itemData.m_shared.m_setStatusEffect = ForgedElemental.StatusEffect;
 
-                helmDrake = PrefabManager.Cache.GetPrefab<ItemDrop>("svenlegs");
-                helmDrake.m_itemData.m_shared.m_setName = "One With Yggdrasil";
-                helmDrake.m_itemData.m_shared.m_setSize = 3;
-                helmDrake.m_itemData.m_shared.m_setStatusEffect = ForgedElemental.StatusEffect;
+                setPiece = PrefabManager.Cache.GetPrefab<ItemDrop>("svenlegs");
+                setPiece.m_itemData.m_shared.m_setName = "One With Yggdrasil";
+                setPiece.m_itemData.m_shared.m_setSize = 3;
+                setPiece.m_itemData.m_shared.m_setStatusEffect = ForgedElemental.StatusEffect;
 
                 var helmKnighted = PrefabManager.Cache.GetPrefab<ItemDrop>("HelmetDragonBrown_HV");
                 helmKnighted.m_itemData.m_shared.m_armor = 28;
@@ -648,12 +646,12 @@ namespace Purge2
                 helmKnighted.m_itemData.m_shared.m_setStatusEffect = PrefabManager.Cache.GetPrefab<ItemDrop>("knightchest").m_itemData.m_shared.m_setStatusEffect;
 
 
-                helmDrake = PrefabManager.Cache.GetPrefab<ItemDrop>("knighthelm");
+                setPiece = PrefabManager.Cache.GetPrefab<ItemDrop>("knighthelm");
                 // The old helm is taken out of its set. With no name and a size of 0, it no longer
                 // counts toward any bonus.
-                helmDrake.m_itemData.m_shared.m_setName = null;
-                helmDrake.m_itemData.m_shared.m_setSize = 0;
-                helmDrake.m_itemData.m_shared.m_setStatusEffect = null;
+                setPiece.m_itemData.m_shared.m_setName = null;
+                setPiece.m_itemData.m_shared.m_setSize = 0;
+                setPiece.m_itemData.m_shared.m_setStatusEffect = null;
 
                 var heavyFenrir = PrefabManager.Cache.GetPrefab<SE_Stats>("SetEffect_HeavyFenrir");
                 // 1.6 gives 60% faster health and stamina regeneration. The speed modifier adds
@@ -689,27 +687,27 @@ namespace Purge2
         private void LoadStatusEffects()
         {
             try { 
-                var sepf = Purge2Assets.LoadAsset<StatusEffect>("P2_SetEffect_DragonBlood");
+                var statusEffect = Purge2Assets.LoadAsset<StatusEffect>("P2_SetEffect_DragonBlood");
                 // With fixReference false, the effect is registered as loaded from the bundle. All
                 // five effects are created here, and the blood ones are only granted by the player
                 // patch.
-                DragonBlood = new CustomStatusEffect(sepf, fixReference: false);
+                DragonBlood = new CustomStatusEffect(statusEffect, fixReference: false);
                 ItemManager.Instance.AddStatusEffect(DragonBlood);
 
-                sepf = Purge2Assets.LoadAsset<StatusEffect>("P2_SetEffect_ForgedElemental");
-                ForgedElemental = new CustomStatusEffect(sepf, fixReference: false);
+                statusEffect = Purge2Assets.LoadAsset<StatusEffect>("P2_SetEffect_ForgedElemental");
+                ForgedElemental = new CustomStatusEffect(statusEffect, fixReference: false);
                 ItemManager.Instance.AddStatusEffect(ForgedElemental);
 
-                sepf = Purge2Assets.LoadAsset<StatusEffect>("P2_SetEffect_ForgedBlood");
-                ForgedBlood = new CustomStatusEffect(sepf, fixReference: false);
+                statusEffect = Purge2Assets.LoadAsset<StatusEffect>("P2_SetEffect_ForgedBlood");
+                ForgedBlood = new CustomStatusEffect(statusEffect, fixReference: false);
                 ItemManager.Instance.AddStatusEffect(ForgedBlood);
 
-                sepf = Purge2Assets.LoadAsset<StatusEffect>("P2_SetEffect_InfusedElemental");
-                InfusedElemental = new CustomStatusEffect(sepf, fixReference: false);
+                statusEffect = Purge2Assets.LoadAsset<StatusEffect>("P2_SetEffect_InfusedElemental");
+                InfusedElemental = new CustomStatusEffect(statusEffect, fixReference: false);
                 ItemManager.Instance.AddStatusEffect(InfusedElemental);
 
-                sepf = Purge2Assets.LoadAsset<StatusEffect>("P2_SetEffect_InfusedBlood");
-                InfusedBlood = new CustomStatusEffect(sepf, fixReference: false);
+                statusEffect = Purge2Assets.LoadAsset<StatusEffect>("P2_SetEffect_InfusedBlood");
+                InfusedBlood = new CustomStatusEffect(statusEffect, fixReference: false);
                 ItemManager.Instance.AddStatusEffect(InfusedBlood);
             }
             catch (Exception ex)
@@ -731,13 +729,13 @@ namespace Purge2
                 _bhygAi.m_spawnMessage = "Bhygshan comes for the one who took her.";
                 _bhygAi.m_deathMessage = "One day, he'll find her.";
 
-                MonsterAI _skogAi = PrefabManager.Cache.GetPrefab<MonsterAI>("Jotunn");
-                _skogAi.m_spawnMessage = "Jotunn smells the blood of enemies.";
-                _skogAi.m_deathMessage = "The icy rage has ended.";
+                MonsterAI _jotunnAi = PrefabManager.Cache.GetPrefab<MonsterAI>("Jotunn");
+                _jotunnAi.m_spawnMessage = "Jotunn smells the blood of enemies.";
+                _jotunnAi.m_deathMessage = "The icy rage has ended.";
 
-                MonsterAI _sartIAi = PrefabManager.Cache.GetPrefab<MonsterAI>("SvartalfarQueen");
-                _sartIAi.m_spawnMessage = "The Dark Queen collects her treasure.";
-                _sartIAi.m_deathMessage = "The treasure is all yours.";
+                MonsterAI _svartalfarQueenAi = PrefabManager.Cache.GetPrefab<MonsterAI>("SvartalfarQueen");
+                _svartalfarQueenAi.m_spawnMessage = "The Dark Queen collects her treasure.";
+                _svartalfarQueenAi.m_deathMessage = "The treasure is all yours.";
 
                 MonsterAI _drakeAi = PrefabManager.Cache.GetPrefab<MonsterAI>("NightmareDragon");
                 _drakeAi.m_spawnMessage = "The Dragon awakes.";
@@ -763,38 +761,38 @@ namespace Purge2
                 Surtr.m_defeatSetGlobalKey = "defeated_surtr";
 
                 // Mobs
-                var foxHen = PrefabManager.Cache.GetPrefab<Humanoid>("Hen");
+                var hen = PrefabManager.Cache.GetPrefab<Humanoid>("Hen");
                 // The hen is moved into the Demon faction, which changes who it treats as hostile.
-                foxHen.m_faction = Character.Faction.Demon;
-                var crab1 = PrefabManager.Cache.GetPrefab<Humanoid>("Seeker");
+                hen.m_faction = Character.Faction.Demon;
+                var seeker = PrefabManager.Cache.GetPrefab<Humanoid>("Seeker");
                 // These three creatures take much more poison damage.
-                crab1.m_damageModifiers.m_poison = HitData.DamageModifier.VeryWeak;
-                var crab2 = PrefabManager.Cache.GetPrefab<Humanoid>("SeekerBrood");
-                crab2.m_damageModifiers.m_poison = HitData.DamageModifier.VeryWeak;
-                var crab3 = PrefabManager.Cache.GetPrefab<Humanoid>("SeekerBrute");
-                crab3.m_damageModifiers.m_poison = HitData.DamageModifier.VeryWeak;
+                seeker.m_damageModifiers.m_poison = HitData.DamageModifier.VeryWeak;
+                var seekerBrood = PrefabManager.Cache.GetPrefab<Humanoid>("SeekerBrood");
+                seekerBrood.m_damageModifiers.m_poison = HitData.DamageModifier.VeryWeak;
+                var seekerBrute = PrefabManager.Cache.GetPrefab<Humanoid>("SeekerBrute");
+                seekerBrute.m_damageModifiers.m_poison = HitData.DamageModifier.VeryWeak;
 
                 // Dodrio
                 var _skirDod = PrefabManager.Cache.GetPrefab<Humanoid>("SkirSandburst_DoD");
                 _skirDod.m_health = 1000;
 
                 // Crone 2Phase
-                var _SkirStaff = PrefabManager.Cache.GetPrefab<ItemDrop>("SkirSandburst_VoidSum_DoD");
-                _SkirStaff.m_itemData.m_shared.m_damages.m_blunt = 25;
-                _SkirStaff.m_itemData.m_shared.m_damages.m_lightning = 15;
-                _SkirStaff.m_itemData.m_shared.m_attack.m_attackHeight = 1.3f;
-                _SkirStaff.m_itemData.m_shared.m_attack.m_projectileAccuracy = 1;
-                _SkirStaff.m_itemData.m_shared.m_attack.m_projectileAccuracyMin = 5;
+                var _skirVoidSum = PrefabManager.Cache.GetPrefab<ItemDrop>("SkirSandburst_VoidSum_DoD");
+                _skirVoidSum.m_itemData.m_shared.m_damages.m_blunt = 25;
+                _skirVoidSum.m_itemData.m_shared.m_damages.m_lightning = 15;
+                _skirVoidSum.m_itemData.m_shared.m_attack.m_attackHeight = 1.3f;
+                _skirVoidSum.m_itemData.m_shared.m_attack.m_projectileAccuracy = 1;
+                _skirVoidSum.m_itemData.m_shared.m_attack.m_projectileAccuracyMin = 5;
 
-                var _skirDodwolf = PrefabManager.Cache.GetPrefab<SpawnAbility>("ForestWolf_Spawn_DoD");
+                var _wolfSpawn = PrefabManager.Cache.GetPrefab<SpawnAbility>("ForestWolf_Spawn_DoD");
                 // Each cast spawns exactly one wolf, with no more than two alive at once.
-                _skirDodwolf.m_minToSpawn = 1;
-                _skirDodwolf.m_maxToSpawn = 1;
-                _skirDodwolf.m_maxSpawned = 2;
+                _wolfSpawn.m_minToSpawn = 1;
+                _wolfSpawn.m_maxToSpawn = 1;
+                _wolfSpawn.m_maxSpawned = 2;
 
-                var _decInd = PrefabManager.Cache.GetPrefab<Projectile>("SkirSandburst_VoidThrow_Projectile_DoD");
+                var _voidThrowProjectile = PrefabManager.Cache.GetPrefab<Projectile>("SkirSandburst_VoidThrow_Projectile_DoD");
                 // A chance of 0 means this projectile never spawns its on-hit object.
-                _decInd.m_spawnOnHitChance = 0f;
+                _voidThrowProjectile.m_spawnOnHitChance = 0f;
 
                 var _wolf = PrefabManager.Cache.GetPrefab<Humanoid>("ForestWolf_DoD");
                 _wolf.m_staggerDamageFactor = 0.4f;
@@ -835,69 +833,67 @@ namespace Purge2
         {
             try
             {
-                var mats1 = PrefabManager.Instance.GetPrefab("DustMagic");
-                var mats2 = PrefabManager.Instance.GetPrefab("DustRare");
-                var mats3 = PrefabManager.Instance.GetPrefab("DustEpic");
-                var mats4 = PrefabManager.Instance.GetPrefab("DustLegendary");
-                var mats5 = PrefabManager.Instance.GetPrefab("EssenceMagic");
-                var mats6 = PrefabManager.Instance.GetPrefab("EssenceRare");
-                var mats7 = PrefabManager.Instance.GetPrefab("EssenceEpic");
-                var mats8 = PrefabManager.Instance.GetPrefab("EssenceLegendary");
+                var dustMagic = PrefabManager.Instance.GetPrefab("DustMagic");
+                var dustRare = PrefabManager.Instance.GetPrefab("DustRare");
+                var essenceMagic = PrefabManager.Instance.GetPrefab("EssenceMagic");
+                var essenceRare = PrefabManager.Instance.GetPrefab("EssenceRare");
+                var essenceEpic = PrefabManager.Instance.GetPrefab("EssenceEpic");
+                var essenceLegendary = PrefabManager.Instance.GetPrefab("EssenceLegendary");
 
-                var _goldVein = PrefabManager.Instance.GetPrefab("Leviathan");
+                var _leviathan = PrefabManager.Instance.GetPrefab("Leviathan");
                 // The weight 0.5 is relative to the drops already in this rock's table, not a
                 // fixed percentage.
-                _goldVein.GetComponent<MineRock>().m_dropItems.m_drops.Add(new DropTable.DropData
+                _leviathan.GetComponent<MineRock>().m_dropItems.m_drops.Add(new DropTable.DropData
                 {
-                    m_item = mats2,
+                    m_item = dustRare,
                     m_stackMin = 1,
                     m_stackMax = 1,
                     m_weight = 0.5f
                 });
 
-                var _flametals = PrefabManager.Instance.GetPrefab("LavaCliffA_Frac_NB");
+                var _lavaCliff = PrefabManager.Instance.GetPrefab("LavaCliffA_Frac_NB");
                 // This removes every drop entry that points at FlametalOre, so this rock no longer
                 // yields that ore.
-                _flametals.GetComponent<MineRock5>().m_dropItems.m_drops.RemoveAll(item => item.m_item == PrefabManager.Cache.GetPrefab<GameObject>("FlametalOre"));
+                _lavaCliff.GetComponent<MineRock5>().m_dropItems.m_drops.RemoveAll(item => item.m_item == PrefabManager.Cache.GetPrefab<GameObject>("FlametalOre"));
 
                 // The loop walks every prefab the scene knows, so it must run after prefabs are
                 // registered. The finally block unsubscribes it so the drops are added only once,
                 // and repeated runs would stack duplicates.
-                var pickables = ZNetScene.instance.m_prefabs;
+                var prefabs = ZNetScene.instance.m_prefabs;
 
-                foreach (var gob in pickables)
+                foreach (var gob in prefabs)
                 {
-                    var berry = gob.GetComponent<Pickable>();
+                    var pickable = gob.GetComponent<Pickable>();
                     var mineRock5 = gob.GetComponent<MineRock5>();
 
                     // This applies to every registered prefab that has a Pickable, not only
                     // berries.
-                    if (berry != null)
+                    if (pickable != null)
                     {
-                        berry.m_extraDrops.m_drops.Add(new DropTable.DropData
+                        pickable.m_extraDrops.m_drops.Add(new DropTable.DropData
                         {
-                            m_item = mats5,
+                            m_item = essenceMagic,
                             m_stackMin = 1,
                             m_stackMax = 1,
                             m_weight = 1f
                         });
-                        berry.m_extraDrops.m_drops.Add(new DropTable.DropData
+                        pickable.m_extraDrops.m_drops.Add(new DropTable.DropData
                         {
-                            m_item = mats6,
+                            m_item = essenceRare,
                             m_stackMin = 1,
                             m_stackMax = 1,
                             m_weight = 0.5f
                         });
-                        berry.m_extraDrops.m_drops.Add(new DropTable.DropData
+                        pickable.m_extraDrops.m_drops.Add(new DropTable.DropData
                         {
-                            m_item = mats7,
+                            m_item = essenceEpic,
                             m_stackMin = 1,
                             m_stackMax = 1,
                             m_weight = .2f
                         });
-                        berry.m_extraDrops.m_drops.Add(new DropTable.DropData
+                        pickable.m_extraDrops.m_drops.Add(new DropTable.DropData
                         {
-                            m_item = mats8,
+                            m_item = essenceLegendary,
                             m_stackMin = 1,
                             m_stackMax = 1,
                             m_weight = 0.05f
@@ -905,7 +901,7 @@ namespace Purge2
                         // The four extra drops weigh 1 + 0.5 + 0.2 + 0.05 = 1.75 in total. When
                         // the 1% extra table triggers, that gives magic 57%, rare 29%, epic 11%
                         // and legendary about 2.9%.
-                        berry.m_extraDrops.m_dropChance = 0.01f;
+                        pickable.m_extraDrops.m_dropChance = 0.01f;
                     }
 
                     if (mineRock5 != null)
@@ -924,14 +920,14 @@ namespace Purge2
                         }
                         mineRock5.m_dropItems.m_drops.Add(new DropTable.DropData
                         {
-                            m_item = mats1,
+                            m_item = dustMagic,
                             m_stackMin = 1,
                             m_stackMax = 1,
                             m_weight = .03f
                         });
                         mineRock5.m_dropItems.m_drops.Add(new DropTable.DropData
                         {
-                            m_item = mats2,
+                            m_item = dustRare,
                             m_stackMin = 1,
                             m_stackMax = 1,
                             m_weight = 0.001f
@@ -941,7 +937,7 @@ namespace Purge2
             }
             catch (Exception ex)
             {
-                Logger.LogWarning($"Exception caught while picking pickables: {ex}");
+                Logger.LogWarning($"Exception caught while picking prefabs: {ex}");
             }
             finally
             {
@@ -1020,7 +1016,7 @@ namespace Purge2
         {
             [HarmonyPatch(typeof(Fish), "Pickup")]
             [HarmonyPostfix]
-            static void DidFishing([HarmonyArgument("character")] ref Humanoid __instance)
+            static void DidFishing(Humanoid character)
             {
                 try
                 {
@@ -1034,11 +1030,11 @@ namespace Purge2
                     var rnd = new System.Random();
 
                     // 21% chance for epic essence
-                    if (__instance.GetInventory().CanAddItem(rareEssence, 1) && rnd.Next(0, 100) <= 20)
-                        __instance.PickupPrefab(epicEssence, 3, false);
+                    if (character.GetInventory().CanAddItem(rareEssence, 1) && rnd.Next(0, 100) <= 20)
+                        character.PickupPrefab(epicEssence, 3, false);
                     // 26% chance for magic essence
-                    else if (__instance.GetInventory().CanAddItem(magicEssence, 1) && rnd.Next(0, 100) <= 25)
-                        __instance.PickupPrefab(magicEssence, 3, false);
+                    else if (character.GetInventory().CanAddItem(magicEssence, 1) && rnd.Next(0, 100) <= 25)
+                        character.PickupPrefab(magicEssence, 3, false);
                 }
                 catch (System.Exception ex)
                 {
