@@ -21,8 +21,8 @@ namespace PunchScratchNStab
         public static bool isModded = true;
         public AssetBundle PSNS;
 
-        private static GameObject SingleFist;
-        private static GameObject SingleFistL;
+        private static GameObject FireFistR;
+        private static GameObject FireFistL;
         private static GameObject SwampFistL;
         private static GameObject SwampFistR;
         private static GameObject ColdFistL;
@@ -33,8 +33,7 @@ namespace PunchScratchNStab
         {
             // The Harmony id reuses PluginGUID, so this plugin's patches are grouped under its own
             // id.
-            Harmony harmony = new Harmony(PluginGUID);
-            harmony.PatchAll();
+            new Harmony(PluginGUID).PatchAll();
             // The order matters: the bundle must be loaded before assets are taken from it, and
             // prefabs must be registered as items before recipes name them.
             LoadBundle();
@@ -65,10 +64,9 @@ namespace PunchScratchNStab
             // Load assets from bundle
             try
             {
-                // SingleFist holds the right-hand fire fist and SingleFistL the left. These prefab
-                // names are also the item names that AddRecipes refers to.
-                SingleFist = PSNS.LoadAsset<GameObject>("FireFistRight_PSNS");
-                SingleFistL = PSNS.LoadAsset<GameObject>("FireFistLeft_PSNS");
+                // These prefab names are also the item names that AddRecipes refers to.
+                FireFistR = PSNS.LoadAsset<GameObject>("FireFistRight_PSNS");
+                FireFistL = PSNS.LoadAsset<GameObject>("FireFistLeft_PSNS");
 
                 SwampFistL = PSNS.LoadAsset<GameObject>("SwampClawLeft_PSNS");
                 SwampFistR = PSNS.LoadAsset<GameObject>("SwampClawRight_PSNS");
@@ -89,8 +87,8 @@ namespace PunchScratchNStab
         {
             // The true argument is Jotunn's fixReference flag, which resolves mock references
             // inside the prefab.
-            ItemManager.Instance.AddItem(new CustomItem(SingleFist, true));
-            ItemManager.Instance.AddItem(new CustomItem(SingleFistL, true));
+            ItemManager.Instance.AddItem(new CustomItem(FireFistR, true));
+            ItemManager.Instance.AddItem(new CustomItem(FireFistL, true));
 
             ItemManager.Instance.AddItem(new CustomItem(SwampFistL, true));
             ItemManager.Instance.AddItem(new CustomItem(SwampFistR, true));
