@@ -43,7 +43,7 @@ namespace MagmaSmelter
             LoadBundle();
             LoadAssets();
             // AddAssets has no try/catch, so an exception here is not logged like the earlier
-            // steps and LocalizeStatusEffects and AddLocalizations do not run.
+            // steps and UpdateAssets, LoadStatusEffects and AddLocalizations do not run.
             AddAssets();
             UpdateAssets();
             LoadStatusEffects();
@@ -167,13 +167,13 @@ namespace MagmaSmelter
             };
             ItemManager.Instance.AddItemConversion(new CustomItemConversion(newSmelterConversionSilverOre));
 
-            SmelterConversionConfig newSmelterConversionSilverBlackMetalScrap = new SmelterConversionConfig
+            SmelterConversionConfig newSmelterConversionBlackMetalScrap = new SmelterConversionConfig
             {
                 Station = "p2_magma_smelter",
                 FromItem = "BlackMetalScrap",
                 ToItem = "BlackMetal"
             };
-            ItemManager.Instance.AddItemConversion(new CustomItemConversion(newSmelterConversionSilverBlackMetalScrap));
+            ItemManager.Instance.AddItemConversion(new CustomItemConversion(newSmelterConversionBlackMetalScrap));
 
             #endregion
 
