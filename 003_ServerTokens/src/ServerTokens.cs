@@ -79,7 +79,7 @@ namespace ServerTokens
             }
             catch (Exception e)
             {
-                Logger.LogWarning($"Exception caught while loading assets: {e}"); ;
+                Logger.LogWarning($"Exception caught while loading assets: {e}");
             }
         }
 
